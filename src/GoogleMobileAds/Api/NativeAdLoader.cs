@@ -1,0 +1,5 @@
+namespace GoogleMobileAds.Api
+{
+    using GoogleMobileAds.Common;
+    using UnityEngine;
+}

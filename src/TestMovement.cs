@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// Start and Update are empty, so attaching this component changes nothing.
+/// </summary>
+public class TestMovement : MonoBehaviour
+{
+
+	void Start () {
+	}
+
+	void Update ()
+	{
+	}
+}
