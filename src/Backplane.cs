@@ -1,0 +1,9 @@
+public class Backplane : Tile
+{
+    public int backplaneType;
+
+    public void Remove()
+    {
+        Destroy();
+    }
+}

@@ -1,0 +1,7 @@
+public class Box : Tile
+{
+    public void Break()
+    {
+        Destroy();
+    }
+}

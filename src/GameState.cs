@@ -1,0 +1,6 @@
+using SimpleJSON;
+
+public class GameState
+{
+    public static JSONNode LoadedLevelNode;
+}

@@ -1,0 +1,7 @@
+public class Stone : Tile
+{
+    public void Break()
+    {
+        Destroy();
+    }
+}
