@@ -21,7 +21,8 @@ public static class Program
         while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
         {
             Console.WriteLine("> " + line.Trim());
-            Console.WriteLine(Run(region, line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries)));
+            var result = Run(region, line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries));
+            if (result != "") Console.WriteLine(result);
             Host.Settle(region);
             Console.WriteLine(Describe(region));
         }
@@ -64,15 +65,6 @@ public static class Program
     public static string Describe(TileRegion region)
     {
         var text = new StringBuilder();
-        text.Append(region.levelText.text + "  score " + region.score.Number);
-        text.AppendLine(region.moveRegion.activeSelf ? "  moves " + region.numMove.Number : "  seconds " + region.timer.timeValue);
-        for (int i = 0; i < region.missionRegion.transform.childCount; i++)
-        {
-            var slot = region.missionRegion.transform.GetChild(i);
-            if (!slot.gameObject.activeSelf) continue;
-            var check = slot.GetChild(2).gameObject.activeSelf ? " done" : "";
-            text.AppendLine("mission " + (i + 1) + ": " + slot.GetChild(1).GetComponent<Text>().text + " left" + check);
-        }
         for (int row = region.numRow - 1; row >= 0; row--)
         {
             text.Append(row.ToString().PadLeft(2) + " |");
@@ -83,6 +75,15 @@ public static class Program
             text.AppendLine();
         }
         text.AppendLine("    " + string.Concat(Enumerable.Range(0, region.numCol).Select(x => x.ToString().PadLeft(4))));
+        text.Append(region.levelText.text + "  score " + region.score.Number);
+        text.AppendLine(region.moveRegion.activeSelf ? "  moves " + region.numMove.Number : "  seconds " + region.timer.timeValue);
+        for (int i = 0; i < region.missionRegion.transform.childCount; i++)
+        {
+            var slot = region.missionRegion.transform.GetChild(i);
+            if (!slot.gameObject.activeSelf) continue;
+            var check = slot.GetChild(2).gameObject.activeSelf ? " done" : "";
+            text.AppendLine("mission " + (i + 1) + ": " + slot.GetChild(1).GetComponent<Text>().text + " left" + check);
+        }
         var dialog = DialogController.instance.current;
         if (dialog != null)
         {

@@ -10,7 +10,7 @@ public class iTween : MonoBehaviour
 {
     public enum EaseType
     {
-        linear, easeOutQuad, easeInQuad, easeInOutQuad, easeOutBack, easeOutElastic, easeOutBounce
+        linear, easeOutElastic
     }
 
     public static Hashtable Hash(params object[] args)

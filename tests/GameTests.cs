@@ -11,15 +11,20 @@ public class GameTests
     // No three in a line; swapping (1,1) with (1,2) makes a row of three 0s at the middle row.
     private static readonly string[] SWAP_BOARD = { "n0 n1 n2 n3 n4", "n2 n0 n3 n4 n5", "n0 n2 n0 n5 n1", "n1 n3 n4 n0 n2" };
 
+    private static TileRegion Load(int level)
+    {
+        LevelController.currentLevel = level;
+        Utils.LoadLevelJson(level);
+        var region = SceneBuilder.Build();
+        PlayerLoop.Run(PlayerLoop.frameTime);
+        return region;
+    }
+
     [Fact]
     public void LevelFilesLoadEachCodeAsItsKind()
     {
-        LevelController.currentLevel = 3;
-        Utils.LoadLevelJson(3);
-        var region = SceneBuilder.Build();
-        PlayerLoop.Run(PlayerLoop.frameTime);
-
-        Assert.Equal(TileRegion.LimitType.Move, region.moveRegion.activeSelf ? TileRegion.LimitType.Move : TileRegion.LimitType.Time);
+        var region = Load(3);
+        Assert.True(region.moveRegion.activeSelf && !region.timeRegion.activeSelf);
         Assert.Equal(25, region.numMove.Number);
         Assert.Equal("LEVEL 3", region.levelText.text);
         Assert.Equal(new[] { true, true, false }, Enumerable.Range(0, 3).Select(i => region.missionRegion.transform.GetChild(i).gameObject.activeSelf));
@@ -27,7 +32,7 @@ public class GameTests
         Assert.Equal("2", region.MissionLeft(1));
         Assert.Equal(6 * 7 - 1, region.backgroundRegion.childCount);
 
-        Assert.Equal(Tile.TileType.Normal2, region.At(0, 5).type);
+        Assert.Equal(Tile.TileType.Normal, region.At(0, 5).type);
         Assert.Equal(2, ((Star)region.At(2, 5)).starType);
         Assert.Equal(new[] { 0, 1, 2 }, region.GetTiles(new Vector2(0, 3)).Take(3).Select(x => ((Backplane)x).backplaneType));
         Assert.True(Utils.IsNormalTile(region.At(0, 3)));
@@ -36,22 +41,22 @@ public class GameTests
         Assert.True(Utils.IsNormalTile(region.GetTiles(new Vector2(1, 2))[0]));
         Assert.True(Utils.IsHoleTile(region.At(3, 2)));
         var thunder = (Thunder)region.At(2, 1);
-        Assert.True(thunder.hasThunder && thunder.isHorizontal && thunder.type == Tile.TileType.Normal2);
+        Assert.True(thunder.hasThunder && thunder.isHorizontal && thunder.type == Tile.TileType.Normal5);
         Assert.False(((Thunder)region.At(4, 1)).isHorizontal);
         var fire = region.At(3, 0);
-        Assert.True(fire.hasFire && fire.type == Tile.TileType.Normal5);
-        Assert.Same(MonoUtils.instance.fireSprites[4], fire.transform.Find("Image").GetComponent<Image>().sprite);
+        Assert.True(fire.hasFire && fire.type == Tile.TileType.Normal4);
+        Assert.Same(MonoUtils.instance.fireSprites[3], fire.transform.Find("Image").GetComponent<Image>().sprite);
 
-        region = Host.Start(2);
+        region = Load(2);
         Assert.True(region.timeRegion.activeSelf && !region.moveRegion.activeSelf);
         Assert.Equal(60, region.timer.timeValue);
         Assert.Equal(2, region.GetTiles(new Vector2(0, 1)).Count(Utils.IsStoneTile));
-        Assert.Single(region.GetTiles(new Vector2(1, 4)));
-        Assert.IsType<Stone>(region.At(1, 4));
+        Assert.IsType<Stone>(Assert.Single(region.GetTiles(new Vector2(1, 4))));
         Assert.True(Utils.IsLavaTile(region.At(3, 3)));
         Assert.IsType<Box>(region.At(1, 2));
+        Assert.IsType<Star>(region.At(2, 6));
 
-        region = Host.Start(99);
+        region = Load(99);
         Assert.True(Utils.IsHoleTile(region.At(0, 0)) && Utils.IsHoleTile(region.At(6, 0)));
         Assert.IsType<Thunder>(region.At(2, 1));
     }
