@@ -111,8 +111,7 @@ public static class Program
         else if (Utils.IsLavaTile(tile)) code = "e";
         else if (Utils.IsHoleTile(tile)) code = "-";
         else code = (int)tile.type + (Utils.IsThunderTile(tile) ? (tile is Thunder && ((Thunder)tile).isHorizontal ? "=" : "|") : "") + (Utils.IsFireTile(tile) ? "*" : "");
-        var animator = tile.GetComponent<Animator>();
-        return code + (tile.hasLock ? "l" : "") + (animator != null && animator.GetBool("shake") ? "!" : "");
+        return code + (tile.hasLock ? "l" : "") + (tile.GetComponent<Animator>().GetBool("shake") ? "!" : "");
     }
 
     private static IEnumerable<string> Texts(Transform transform)

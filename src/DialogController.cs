@@ -48,9 +48,7 @@ public class DialogController : MonoBehaviour
             }
             else
             {
-                var replaced = current;
-                current = null;
-                Destroy(replaced.gameObject);
+                Destroy(current.gameObject);
             }
         }
         current = dialog;

@@ -26,7 +26,7 @@ namespace UnityEngine
         /// </summary>
         public static T Instantiate<T>(T original) where T : Object
         {
-            var source = original as GameObject ?? ((Component)(Object)original).gameObject;
+            var source = GameObjectOf(original);
             var map = new Dictionary<Object, Object>();
             var copy = source.CloneTree(map);
             copy.transform.parent = null;
@@ -45,7 +45,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             var clone = Instantiate(original);
-            var transform = clone is GameObject ? (clone as GameObject).transform : ((Component)(Object)clone).transform;
+            var transform = GameObjectOf(clone).transform;
             transform.position = position;
             transform.localRotation = rotation;
             return clone;
@@ -63,10 +63,14 @@ namespace UnityEngine
             else if (obj is Component)
             {
                 var component = (Component)obj;
-                component.destroyed = true;
                 component.gameObject.components.Remove(component);
             }
             obj.destroyed = true;
+        }
+
+        private static GameObject GameObjectOf(Object obj)
+        {
+            return obj as GameObject ?? ((Component)obj).gameObject;
         }
 
         internal Object CloneMembers()

@@ -166,9 +166,14 @@ namespace UnityEngine
             }
             foreach (var coroutine in coroutines.ToList())
             {
-                if (!coroutine.owner.destroyed && !coroutine.Ready) continue;
-                if (!coroutine.owner.destroyed) coroutine.Step();
-                if (coroutine.owner.destroyed || coroutine.done) coroutines.Remove(coroutine);
+                if (coroutine.owner.destroyed)
+                {
+                    coroutines.Remove(coroutine);
+                    continue;
+                }
+                if (!coroutine.Ready) continue;
+                coroutine.Step();
+                if (coroutine.done) coroutines.Remove(coroutine);
             }
         }
     }
