@@ -24,6 +24,7 @@ public class Clock : MonoBehaviour
     {
         isFlying = false;
         timer.SetTime(timer.timeValue + BONUS_SECONDS);
+        timer.Run();
         if (onMoveComplete != null) onMoveComplete(this);
         Destroy(gameObject);
     }

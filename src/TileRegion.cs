@@ -1039,8 +1039,8 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
         if (lava != null && Utils.IsNormalTile(theOther))
         {
             undoIfNotMatch = false;
-            OnMoveUsed();
             StartCoroutine(ExplodeLava(lava, theOther));
+            OnMoveUsed();
         }
 
         if (undoIfNotMatch)

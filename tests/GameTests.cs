@@ -10,6 +10,8 @@ public class GameTests
 {
     // No three in a line; swapping (1,1) with (1,2) makes a row of three 0s at the middle row.
     private static readonly string[] SWAP_BOARD = { "n0 n1 n2 n3 n4", "n2 n0 n3 n4 n5", "n0 n2 n0 n5 n1", "n1 n3 n4 n0 n2" };
+    // Swapping the lava at (1,1) with (2,1) strikes the four tiles of colour 2.
+    private static readonly string[] LAVA_BOARD = { "n2 n0 n3 n2", "n3 e 0n2 n1", "n2 n4 n0 n3" };
 
     private static TileRegion Load(int level)
     {
@@ -197,6 +199,27 @@ public class GameTests
     }
 
     [Fact]
+    public void ClockLandingAfterTheCountdownEndedCountsItsSecondsDown()
+    {
+        var region = Board.Open(LAVA_BOARD, limit: "time", limitValue: 3);
+        // A tile that carries a clock, as TileRegion's refill gives one under 15 seconds.
+        var tile = region.At(0, 0);
+        var clock = Object.Instantiate(MonoUtils.instance.clock, tile.transform.position, Quaternion.identity);
+        clock.name = "Clock";
+        clock.transform.SetParent(tile.transform);
+        tile.hasClock = true;
+        // The lava's strikes clear the clock's tile as the countdown reaches 0.
+        PlayerLoop.Run(2.5f);
+        region.Swap(1, 1, 2, 1);
+        Host.Settle(region);
+        Assert.Equal(5, region.timer.timeValue);
+
+        PlayerLoop.RunUntil(() => DialogController.instance.current != null, 10f);
+        Assert.Equal(0, region.timer.timeValue);
+        Assert.IsType<BuyMoveDialog>(DialogController.instance.current);
+    }
+
+    [Fact]
     public void PassedLevelShowsTheEndDialogWithItsStars()
     {
         var region = Board.Open(new[] { "n0 n1 n2 n3 n4", "n2 n0 n3 n4 n5", "n0 n2 0n0 n5 n1", "n1 n3 n4 n0 n2" }, limitValue: 1, points: 30);
@@ -208,6 +231,17 @@ public class GameTests
         Assert.Equal(region.progress.MaxReachTarget(), dialog.stars.Count(x => x.activeSelf));
         Assert.True(region.progress.MaxReachTarget() > 0);
         Assert.Contains(Sound.instance.others[(int)Sound.Others.Complete], Sound.instance.audioSource.played);
+    }
+
+    [Fact]
+    public void LavaSwapAsTheLastMoveEndsTheLevelOnlyAfterItsStrikes()
+    {
+        var region = Board.Open(LAVA_BOARD, limitValue: 1, points: 20);
+        region.Swap(1, 1, 2, 1);
+        Host.Settle(region);
+
+        var dialog = Assert.IsType<EndLevelDialog>(DialogController.instance.current);
+        Assert.Contains("COMPLETE", dialog.title.text);
     }
 
     [Fact]
