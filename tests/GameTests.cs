@@ -128,7 +128,7 @@ public class GameTests
         Assert.True(Board.Gone(around));
         Assert.NotEqual(Tile.Status.Destroyed, outside.status);
 
-        region = Board.Open(new[] { "n2 n0 n3 n2", "n3 e n2 n1", "n2 n4 n0 n3" });
+        region = Board.Open(LAVA_BOARD);
         var lava = region.At(1, 1);
         var colour = region.GetAllTiles().FindAll(x => x.type == Tile.TileType.Normal3).ToArray();
         region.Swap(1, 1, 2, 1);
