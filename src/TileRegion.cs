@@ -592,9 +592,9 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
             }
         }
 
-        // Time mode only: under 15 seconds, with numClock at most 1, a 4% roll gives a refill tile
-        // that carries a clock.
-        if (limitType == LimitType.Time && timer.timeValue < 15 && numClock <= 1 && UnityEngine.Random.Range(0, 100) > 95)
+        // Time mode only: under 15 seconds, with numClock at most 1 and no star spawned, a 4% roll
+        // gives a refill tile that carries a clock.
+        if (item == null && limitType == LimitType.Time && timer.timeValue < 15 && numClock <= 1 && UnityEngine.Random.Range(0, 100) > 95)
         {
             item = SpawnItem("r", position);
             Clock clock = Instantiate(MonoUtils.instance.clock, item.transform.position + Utils.GetDeltaY(item) * Vector3.up, Quaternion.identity);

@@ -170,6 +170,13 @@ public class GameTests
         Assert.True(Board.Gone(star));
         Assert.Equal("0", region.MissionLeft(0));
         Assert.Contains(Sound.instance.others[(int)Sound.Others.CollectStar], Sound.instance.audioSource.played);
+
+        // A refill star under 15 seconds, where seed 4 also rolls a clock for its cell, falls in.
+        region = Board.Open(SWAP_BOARD, missions: "0-1", limit: "time", limitValue: 10);
+        UnityEngine.Random.InitState(4);
+        region.Swap(1, 1, 1, 2);
+        Host.Settle(region);
+        Assert.True(Assert.Single(region.GetAllTiles().OfType<Star>()).position.y < 4);
     }
 
     [Fact]
