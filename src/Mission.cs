@@ -12,7 +12,7 @@ public class Mission
 
     public Type missionType;
     public int missionTarget;
-    public int numdDistribution;
+    public int numDistribution;
     public int itemID;
     public Text text;
     public GameObject completeCheck;

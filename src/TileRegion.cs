@@ -60,7 +60,7 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
     private List<Mission> missions = new List<Mission>();
     private List<Tile> currentStars = new List<Tile>();
     private List<Tile> swappingTiles = new List<Tile>();
-    private List<Clock> clockes = new List<Clock>();
+    private List<Clock> clocks = new List<Clock>();
     private List<Tile> lavas = new List<Tile>();
     private List<Vector2> backgrounds = new List<Vector2>();
 
@@ -356,25 +356,25 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
                     delta.Add(new Vector3(-1, 1));
                 }
 
-                if (HasConner(positions, 3, 7, 6))
+                if (HasCorner(positions, 3, 7, 6))
                 {
                     corners.Add(4);
                     delta.Add(new Vector3(-1, -1));
                 }
 
-                if (HasConner(positions, 1, 3, 0))
+                if (HasCorner(positions, 1, 3, 0))
                 {
                     corners.Add(5);
                     delta.Add(new Vector3(-1, 1));
                 }
 
-                if (HasConner(positions, 1, 5, 2))
+                if (HasCorner(positions, 1, 5, 2))
                 {
                     corners.Add(6);
                     delta.Add(new Vector3(1, 1));
                 }
 
-                if (HasConner(positions, 5, 7, 8))
+                if (HasCorner(positions, 5, 7, 8))
                 {
                     corners.Add(7);
                     delta.Add(new Vector3(1, -1));
@@ -401,7 +401,7 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
         return target.FindAll(x => !backgrounds.Contains(x)).Count == target.Count;
     }
 
-    private bool HasConner(List<Vector2> positions, params int[] indexes)
+    private bool HasCorner(List<Vector2> positions, params int[] indexes)
     {
         return backgrounds.Contains(positions[indexes[0]]) &&
             backgrounds.Contains(positions[indexes[1]]) &&
@@ -509,7 +509,7 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
             var mission = missions.Find(x => x.itemID == type);
             // This counts stars placed on the board for this mission. SpawnNewItem stops producing
             // stars for a mission once the count reaches its target.
-            mission.numdDistribution++;
+            mission.numDistribution++;
         }
         else if (itemType == "e")
         {
@@ -579,7 +579,7 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
     {
         Tile item = null;
 
-        Mission[] notCompletedMissions = missions.FindAll(Mission => Mission.numdDistribution < Mission.missionTarget && Mission.missionType != Mission.Type.Backplane).ToArray();
+        Mission[] notCompletedMissions = missions.FindAll(x => x.numDistribution < x.missionTarget && x.missionType != Mission.Type.Backplane).ToArray();
         if (notCompletedMissions.Length > 0)
         {
             Mission selectMission = CUtils.GetRandom(notCompletedMissions);
@@ -604,7 +604,7 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
             clock.transform.localScale = Vector3.one;
             item.hasClock = true;
             numClock++;
-            clockes.Add(clock);
+            clocks.Add(clock);
         }
 
         if (item == null)
@@ -617,7 +617,7 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
 
     private void OnClockMoveComplete(Clock clock)
     {
-        clockes.Remove(clock);
+        clocks.Remove(clock);
     }
 
     private Vector3 GetWorldPos(int row, int col)
@@ -751,10 +751,10 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
     private void CheckForBreaking(List<Vector2> positions)
     {
         // exclude diagonal position
-        List<Tile> surrondingTiles = TileUtils.GetTiles(TileUtils.GetAround4Positions(positions));
-        surrondingTiles = surrondingTiles.Distinct().ToList();
+        List<Tile> surroundingTiles = TileUtils.GetTiles(TileUtils.GetAround4Positions(positions));
+        surroundingTiles = surroundingTiles.Distinct().ToList();
 
-        var stones = surrondingTiles.FindAll(Utils.IsStoneTile);
+        var stones = surroundingTiles.FindAll(Utils.IsStoneTile);
         foreach (var i in stones)
         {
             var stone = (Stone)i;
@@ -762,7 +762,7 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
             RemoveTileFromAll(stone.position);
         }
 
-        var ices = surrondingTiles.FindAll(Utils.IsIceTile);
+        var ices = surroundingTiles.FindAll(Utils.IsIceTile);
         foreach (var i in ices)
         {
             var ice = (Ice)i;
@@ -775,7 +775,7 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
             ice.Break();
         }
 
-        var boxes = surrondingTiles.FindAll(Utils.IsBoxTile);
+        var boxes = surroundingTiles.FindAll(Utils.IsBoxTile);
         foreach (var i in boxes)
         {
             var box = (Box)i;
@@ -794,7 +794,7 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
     {
         // This polls every 0.1 s until both falling tiles and flying clocks have settled, then
         // continues the chain.
-        while (TileUtils.AreTilesMoving(movingTiles) || (clockes.Find(x => x.isFlying) != null))
+        while (TileUtils.AreTilesMoving(movingTiles) || (clocks.Find(x => x.isFlying) != null))
         {
             yield return new WaitForSeconds(0.1f);
         }
