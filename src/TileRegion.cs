@@ -737,7 +737,7 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
             // starts the refill.
             RemoveTiles(gettiles, 0, false);
 
-            var manaFlash = Instantiate(MonoUtils.instance.manaFlash, tile.transform.position, Quaternion.identity) as GameObject;
+            Instantiate(MonoUtils.instance.manaFlash, tile.transform.position, Quaternion.identity);
         }
         else if (Utils.IsClockTile(tile))
         {
@@ -1133,7 +1133,7 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
         }
         else if (tile != null)
         {
-            var explosion = Instantiate(MonoUtils.instance.GetExplosion(tile.type), tile.transform.position, Quaternion.identity);
+            Instantiate(MonoUtils.instance.GetExplosion(tile.type), tile.transform.position, Quaternion.identity);
             tile.Destroy();
         }
     }
@@ -1176,7 +1176,7 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
         var arr = GetTiles(position);
         if (arr != null)
         {
-            var backplane = (Backplane)GetBackplane(arr);
+            var backplane = GetBackplane(arr);
             if (backplane == null) return null;
             RemoveTileFromAll(backplane);
             return backplane;
@@ -1700,7 +1700,7 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
 
             centerPos /= positions.Count;
 
-            var obj = Instantiate(MonoUtils.instance.score, centerPos + Vector3.up * 0.3f, Quaternion.identity) as CScore;
+            var obj = Instantiate(MonoUtils.instance.score, centerPos + Vector3.up * 0.3f, Quaternion.identity);
             obj.transform.SetParent(scoreRegion);
             obj.transform.localScale = Vector3.one;
             obj.UpdateColor((int)tiles[0].type);
