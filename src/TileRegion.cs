@@ -732,10 +732,10 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
     {
         if (Utils.IsFireTile(tile))
         {
-            var gettiles = GetTilesExplodedByFire(tile);
+            var explodedTiles = GetTilesExplodedByFire(tile);
             // Nested fire removal passes postRemove false, so only the outermost RemoveTiles
             // starts the refill.
-            RemoveTiles(gettiles, 0, false);
+            RemoveTiles(explodedTiles, 0, false);
 
             Instantiate(MonoUtils.instance.manaFlash, tile.transform.position, Quaternion.identity);
         }
@@ -915,7 +915,7 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
     {
         // This scans downward while cells can be passed and keeps the lowest fillable row.
         // Example: a tile at y = 5 with rows 4 and 3 fillable and row 2 blocked gets a step of 2.
-        float? ease = null;
+        float? lowestFillableRow = null;
         for (float row = position.y - 1; row >= 0; row--)
         {
             Vector2 pos = new Vector2(position.x, row);
@@ -925,11 +925,11 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
             }
             if (Utils.CanBeFilled(pos))
             {
-                ease = row;
+                lowestFillableRow = row;
             }
         }
 
-        return ease.HasValue ? (int)(position.y - ease.Value) : 0;
+        return lowestFillableRow.HasValue ? (int)(position.y - lowestFillableRow.Value) : 0;
     }
 
     private bool CheckMatch(bool checkOnSwap = false)
@@ -1586,15 +1586,15 @@ public class TileRegion : MonoBehaviour, IPointerDownHandler, IDragHandler
         // CheckMatch to OnNoMatch, which restarts this coroutine until no specials remain.
         if (thunders.Count > 0)
         {
-            var gettiles = GetTilesExplodedByThunder((Thunder)thunders[0]);
+            var explodedTiles = GetTilesExplodedByThunder((Thunder)thunders[0]);
             Sound.instance.Play(Sound.Others.Thunder);
-            RemoveTiles(gettiles.Distinct().ToList());
+            RemoveTiles(explodedTiles.Distinct().ToList());
         }
         else if (fires.Count > 0)
         {
-            var gettiles = GetTilesExplodedByFire(fires[0]);
+            var explodedTiles = GetTilesExplodedByFire(fires[0]);
             Sound.instance.Play(Sound.Others.Bomb);
-            RemoveTiles(gettiles.Distinct().ToList());
+            RemoveTiles(explodedTiles.Distinct().ToList());
         }
         else
         {
